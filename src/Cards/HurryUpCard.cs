@@ -62,7 +62,7 @@ namespace JokeCards.Cards
         }
         protected override GameObject GetCardArt()
         {
-            return ArtAssets.LoadAsset<GameObject>("C_HurryUp");
+            return JokeCards.ArtAssets.LoadAsset<GameObject>("C_HurryUp");
         }
         protected override CardInfo.Rarity GetRarity()
         {
