@@ -33,6 +33,13 @@ namespace JokeCards.Tests
         }
 
         [Fact]
+        public void OnlyOneSpawnPrefixOfThePlugin()
+        {
+            HarmonyLib.Patches spawn = Harmony.GetPatchInfo(AccessTools.Method(typeof(CardChoice), "Spawn"));
+            Assert.Single(spawn.Prefixes, p => p.owner == HarmonyId);
+        }
+
+        [Fact]
         public void PickStartPutsSlotsBackWhereTheLastGameStartFoundThem()
         {
             Host.Scene();

@@ -10,11 +10,8 @@ using static UnityEngine.Random;
 namespace JokeCards.Cards
 {
     /// <summary>
-    /// Runs before CardChoice.Spawn at first priority, so objToSpawn can be replaced before any
-    /// other patch sees it.
+    /// Not registered: the Spawn patch that swaps in HURRY UP is the one nested in HurryUpCard.
     /// </summary>
-    [HarmonyPatch(typeof(CardChoice), "Spawn")]
-    [HarmonyPriority(Priority.First)]
     [System.Serializable]
     class CardChoicePatchSpawn
     {
