@@ -27,7 +27,7 @@ namespace JokeCards.Cards
                 // Re-applies every saved value except those stored under the removed card's slot.
                 // The stats were reset by the removal before this runs, so only the surviving
                 // picks are multiplied or added back in.
-                foreach ((ThinkFastVisualEffect.Stat stat, int i) in player.data.stats.GetAdditionalData().oldThinkFastStats.Keys.Where((s, pos) => pos != indx).ToArray())
+                foreach ((ThinkFastVisualEffect.Stat stat, int i) in player.data.stats.GetAdditionalData().oldThinkFastStats.Keys.Where(key => key.Item2 != indx).ToArray())
                 {
                     ApplyStat(player, stat, player.data.stats.GetAdditionalData().oldThinkFastStats[(stat, i)]);
                 }
