@@ -21,12 +21,11 @@ namespace UnityEngine
         public static bool operator ==(Object a, Object b) => a ? ReferenceEquals(a, b) : !b;
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static T Instantiate<T>(T original, Transform parent = null) where T : Object
+        public static GameObject Instantiate(GameObject original, Transform parent = null)
         {
-            GameObject source = original as GameObject ?? ((Component)(object)original).gameObject;
-            GameObject copy = GameObject.Clone(source, parent);
-            copy.name = source.name + "(Clone)";
-            return original is GameObject ? (T)(object)copy : (T)(object)copy.GetComponent(original.GetType());
+            GameObject copy = GameObject.Clone(original, parent);
+            copy.name = original.name + "(Clone)";
+            return copy;
         }
 
         public static void Destroy(Object obj)
@@ -47,7 +46,7 @@ namespace UnityEngine
             }
         }
 
-        public static void DontDestroyOnLoad(Object obj) => ((obj as Component)?.gameObject ?? (GameObject)obj).kept = true;
+        public static void DontDestroyOnLoad(Object obj) => ((GameObject)obj).kept = true;
     }
 
     public class GameObject : Object
@@ -101,16 +100,13 @@ namespace UnityEngine
 
         public void SetActive(bool value) => activeSelf = value;
 
-        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-
-        public Component AddComponent(Type type)
+        public T AddComponent<T>() where T : Component
         {
-            Component c = Attach((Component)Activator.CreateInstance(type));
+            T c = Attach(Activator.CreateInstance<T>());
             c.Wake();
             return c;
         }
 
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
         public T GetComponent<T>() where T : Component => components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() where T : Component => components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>() where T : Component => GetComponentsInChildren<T>().FirstOrDefault();
