@@ -65,6 +65,17 @@ namespace JokeCards.Tests
         }
 
         [Fact]
+        public void WhenEveryOfferedCardIsItTheCountdownPicksIt()
+        {
+            Host.Scene();
+            string name = HurryUpCard.cardName;
+            Host.Offer(0, name, name, name, name, name);
+            CardChoice.instance.Highlight(2);
+            Host.Frames(5.1f);
+            Assert.Equal(name, Assert.Single(Host.Player(0).data.currentCards).cardName);
+        }
+
+        [Fact]
         public void APickOfItIsRefusedAndSpeedsUpTheCountdown()
         {
             Host.Scene();

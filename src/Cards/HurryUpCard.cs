@@ -19,8 +19,8 @@ using CardChoiceSpawnUniqueCardPatch;
 namespace JokeCards.Cards
 {
     /// <summary>
-    /// Offered card that can never be taken. Highlighting it starts a countdown, and when the
-    /// countdown ends another offered card is picked for the player.
+    /// Offered card that can't be taken. Highlighting it starts a countdown, and when the
+    /// countdown ends another offered card is picked for the player, or this one if no other is offered.
     /// </summary>
     public class HurryUpCard : CustomCard
     {
@@ -30,6 +30,10 @@ namespace JokeCards.Cards
         /// Chance, per qualifying spawn, that the spawned card is replaced by this one: 0.05 is 5%.
         /// </summary>
         internal static float prob = 0.05f;        
+        /// <summary>
+        /// Set while the countdown picks this card because no other card is offered; the Pick patch lets that pick through.
+        /// </summary>
+        internal static bool forcePick = false;
 
         public override void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers)
         {
@@ -168,7 +172,9 @@ namespace JokeCards.Cards
                 // If every offered card is this one, the first offered card is picked.
                 if (((List<GameObject>)CardChoice.instance.GetFieldValue("spawnedCards")).Where(obj => obj.GetComponent<CardInfo>().cardName != HurryUpCard.cardName).Count() == 0)
                 {
+                    HurryUpCard.forcePick = true;
                     CardChoice.instance.Pick(((List<GameObject>)CardChoice.instance.GetFieldValue("spawnedCards"))[0], false);
+                    HurryUpCard.forcePick = false;
                 }
                 else
                 {
@@ -380,9 +386,9 @@ namespace JokeCards.Cards
                 private static bool Prefix(CardChoice __instance, GameObject pickedCard)
                 {
 
-                    // Blocks the normal pick of this card (returns false). The card reacts with
-                    // Picked instead.
-                    if (pickedCard && pickedCard.GetComponentInChildren<CardInfo>().cardName == HurryUpCard.cardName)
+                    // Blocks the normal pick of this card (returns false), unless the countdown picks it
+                    // because no other card is offered. The card reacts with Picked instead.
+                    if (pickedCard && !HurryUpCard.forcePick && pickedCard.GetComponentInChildren<CardInfo>().cardName == HurryUpCard.cardName)
                     {
                         int pickerID = __instance.pickrID;
                         pickedCard.GetComponentInChildren<HurryUpCard.LetsGoVisualAndFlipEffect>().Picked();
