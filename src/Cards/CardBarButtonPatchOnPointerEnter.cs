@@ -20,7 +20,7 @@ namespace JokeCards.Cards
             // assumption that the bar's first child is not a card button.
             int indx = __instance.gameObject.transform.GetSiblingIndex() - 1;
             // The card bar's position in the handler's array is taken to be the player ID.
-            int playerID = Array.IndexOf((CardBar[]) CardBarHandler.instance.GetFieldValue("cardBars"), ((Transform) __instance.gameObject.transform.parent).GetComponent<CardBar>());
+            int playerID = Array.IndexOf((CardBar[]) CardBarHandler.instance.GetFieldValue("cardBars"), __instance.gameObject.transform.parent.GetComponent<CardBar>());
             Player player = null;
             foreach (Player p in PlayerManager.instance.players)
             {

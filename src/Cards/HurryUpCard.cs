@@ -408,8 +408,7 @@ namespace JokeCards.Cards
             yield return new WaitForSecondsRealtime(0.5f);
             foreach (Player player in PlayerManager.instance.players)
             {
-                CustomCardCategories instance = CustomCardCategories.instance;
-                CardCategory blacklisted = instance.CardCategory("__NeverAllowed__");
+                CardCategory blacklisted = CustomCardCategories.instance.CardCategory("__NeverAllowed__");
                 player.data.stats.GetAdditionalData().blacklistedCategories.Add(blacklisted);
                 
             }

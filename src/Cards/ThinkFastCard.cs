@@ -127,8 +127,6 @@ namespace JokeCards.Cards
         {
             Gun gun = player.GetComponent<Holding>().holdable.GetComponent<Gun>();
             CharacterData data = player.GetComponent<CharacterData>();
-            HealthHandler health = player.GetComponent<HealthHandler>();
-            Gravity gravity = player.GetComponent<Gravity>();
             Block block = player.GetComponent<Block>();
             GunAmmo gunAmmo = gun.GetComponentInChildren<GunAmmo>();
             CharacterStatModifiers characterStats = player.GetComponent<CharacterStatModifiers>();
