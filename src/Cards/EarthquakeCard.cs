@@ -60,7 +60,7 @@ namespace JokeCards.Cards
         }
         public override string GetModName()
         {
-            return "YACCM";
+            return JokeCards.ModAbbr;
         }
 
         internal static void callback(CardInfo card)

@@ -82,7 +82,7 @@ namespace JokeCards.Cards
         }
         public override string GetModName()
         {
-            return "YACCM";
+            return JokeCards.ModAbbr;
         }
 
         /// <summary>
@@ -93,13 +93,13 @@ namespace JokeCards.Cards
         {
             HurryUpCard.card = card;
             card.gameObject.GetOrAddComponent<LetsGoVisualAndFlipEffect>();
-            GameModeManager.AddHook("GameStart", DisallowPlayers);
+            GameModeManager.AddHook(GameModeHooks.HookGameStart, DisallowPlayers);
         }
 
         internal class LetsGoVisualAndFlipEffect : OnFlipEffect
         {
             private bool triggered = false;
-            private float timer = 5f;
+            private float timer = timeToChoose;
             private float factor = 1f;
             private Coroutine pickCO = null;
 
@@ -148,7 +148,7 @@ namespace JokeCards.Cards
                     // whether the turn has moved on.
                     int pickrID = (int)CardChoice.instance.GetFieldValue("pickrID");
                     triggered = true;
-                    timer = 5f;
+                    timer = timeToChoose;
                     factor = 1f;
                     pickCO = this.StartCoroutine(this.Pick(pickrID));
                 }
@@ -356,7 +356,7 @@ namespace JokeCards.Cards
             #endregion
         }
 
-        [HarmonyLib.HarmonyPriority(800)]
+        [HarmonyLib.HarmonyPriority(HarmonyLib.Priority.First)]
         [HarmonyLib.HarmonyPatch(typeof(CardChoice), "Spawn")]
         [Serializable]
         class CardChoicePatchSpawn
@@ -378,7 +378,7 @@ namespace JokeCards.Cards
                 }
             }
 
-            [HarmonyLib.HarmonyPriority(800)]
+            [HarmonyLib.HarmonyPriority(HarmonyLib.Priority.First)]
             [HarmonyLib.HarmonyPatch(typeof(CardChoice), "Pick")]
             [Serializable]
             class CardChoicePatchPick

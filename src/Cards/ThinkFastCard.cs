@@ -190,7 +190,7 @@ namespace JokeCards.Cards
 
         public override string GetModName()
         {
-            return "YACCM";
+            return JokeCards.ModAbbr;
         }
 
         protected override GameObject GetCardArt()
