@@ -146,11 +146,11 @@ namespace JokeCards.Cards
                 {
                     // Captures the picker at the moment of highlight, so Pick can tell later
                     // whether the turn has moved on.
-                    int pickrID = (int)CardChoice.instance.GetFieldValue("pickrID");
+                    int pickerID = (int)CardChoice.instance.GetFieldValue("pickrID");
                     triggered = true;
                     timer = timeToChoose;
                     factor = 1f;
-                    pickCO = this.StartCoroutine(this.Pick(pickrID));
+                    pickCO = this.StartCoroutine(this.Pick(pickerID));
                 }
             }
 

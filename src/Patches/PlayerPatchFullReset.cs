@@ -38,12 +38,12 @@ namespace JokeCards.Patches
 
             // Only the root object is searched here, so PickMe effects placed on children would
             // survive the reset.
-            var pickMePlayerEffect = __instance.gameObject.GetComponents<PickMeCard.PickMePlayerEffect>();
-            foreach (var pickmeEffect in pickMePlayerEffect)
+            var pickMePlayerEffects = __instance.gameObject.GetComponents<PickMeCard.PickMePlayerEffect>();
+            foreach (var pickMePlayerEffect in pickMePlayerEffects)
             {
-                if (pickmeEffect != null)
+                if (pickMePlayerEffect != null)
                 {
-                    UnityEngine.Object.Destroy(pickmeEffect);
+                    UnityEngine.Object.Destroy(pickMePlayerEffect);
                 }
             }
 
